@@ -15,7 +15,7 @@ ushort duty = ushort.Parse(args[3]);
 
 Console.WriteLine($"Init(slot {slot}): status {pac8088W.Init(slot)}");
 Console.WriteLine($"LibVersion: 0x{pac8088W.LibVersion():X4}");
-Console.WriteLine($"LibDate: {pac8088W.LibDate().TrimEnd('\0')}");
+Console.WriteLine($"LibDate: {pac8088W.LibDate()}");
 Console.WriteLine($"FirmwareVersion: 0x{pac8088W.FirmwareVersion(slot):X4}");
 
 Console.WriteLine($"SetPWMDuty(ch {ch}, {hz} Hz, {duty} %): status {pac8088W.SetPWMDuty(slot, ch, hz, duty)}");

@@ -39,10 +39,9 @@ namespace pac8088WNet
 
         static string AscArr2Str(byte[] b)
         {
-            // Widens each byte from ASCII to UTF-16, so the Unicode buffer holds twice b.Length
-            // bytes; decoding only b.Length of them yields half the characters. With 32 bytes that
-            // is 16 characters, and any zero padding in that range stays in the string as '\0'.
-            return Encoding.Unicode.GetString(Encoding.Convert(Encoding.ASCII, Encoding.Unicode, b),0, b.Length);
+            // Widens each byte from ASCII to UTF-16 and decodes the whole result, one character per
+            // byte; the zero padding after the text is trimmed.
+            return Encoding.Unicode.GetString(Encoding.Convert(Encoding.ASCII, Encoding.Unicode, b)).TrimEnd('\0');
         }
 
         public static string Arr2Str(byte[] buffer)
@@ -123,12 +122,12 @@ namespace pac8088WNet
         }
 
         /// <summary>
-        /// Takes the array by ref and hands it straight to the native call of the same shape; the
-        /// caller's reference may be replaced by whatever comes back.
+        /// Takes the array by ref but hands the native call its elements, so the native call fills
+        /// the caller's own array.
         /// </summary>
         public static short GetSyncChannel(int slot, int ch, ref short[] sycArr)
         {
-            return LANNOTRA.pac_i8088W_GetSyncChannel(slot, ch, ref sycArr);
+            return LANNOTRA.pac_i8088W_GetSyncChannel(slot, ch, sycArr);
         }
 
         public static short Sync_Start(int slot)
@@ -302,12 +301,11 @@ namespace pac8088WNet
             public static extern short pac_i8088W_SetSyncChannel(int slot, int ch, short enBit);
 
             /// <summary>
-            /// The array is passed by ref, so the native side receives a reference to an array
-            /// handle rather than the elements directly, unlike the int[] parameters of GetDI and
-            /// GetPWMActiveState.
+            /// A plain short[] is marshalled as a pointer to its elements, like the int[]
+            /// parameters of GetDI and GetPWMActiveState.
             /// </summary>
             [System.Runtime.InteropServices.DllImport("pac_i8088W.dll")]
-            public static extern short pac_i8088W_GetSyncChannel(int slot, int ch, ref short[] sycArr);
+            public static extern short pac_i8088W_GetSyncChannel(int slot, int ch, short[] sycArr);
 
             [System.Runtime.InteropServices.DllImport("pac_i8088W.dll")]
             public static extern short pac_i8088W_Sync_Start(int slot);

@@ -196,13 +196,12 @@ short pac_i8088W_SetSyncChannel(int slot, int ch, short enBit)
     return 0;
 }
 
-/* The wrapper passes its array by ref: the marshaller hands over a pointer to its native copy and
-   gives back one element, so only element 0 is written. */
-short pac_i8088W_GetSyncChannel(int slot, int ch, short **sycArr)
+/* The channel's sync bit goes to element 0 of the caller's array. */
+short pac_i8088W_GetSyncChannel(int slot, int ch, short *sycArr)
 {
     channel_t *c = get_channel(slot, ch);
     if (!c) return ERR_STATUS;
-    if (*sycArr) (*sycArr)[0] = c->sync;
+    sycArr[0] = c->sync;
     return 0;
 }
 

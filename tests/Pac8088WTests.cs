@@ -37,8 +37,7 @@ namespace pac8088WNet.Tests
         public void LibraryIdentity()
         {
             Assert.True(pac8088W.LibVersion() > 0);
-            // 32 ASCII bytes come back as 16 characters: the build date, then NUL padding.
-            Assert.Matches(@"^[A-Z][a-z]{2} [ \d]\d \d{4}\0{5}$", pac8088W.LibDate());
+            Assert.Matches(@"^[A-Z][a-z]{2} [ \d]\d \d{4}$", pac8088W.LibDate());
         }
 
         [Fact]
@@ -97,8 +96,10 @@ namespace pac8088WNet.Tests
             Assert.Equal(0, pac8088W.SetSyncChannel(3, 2, 1));
             Assert.Equal(0, pac8088W.SetSyncChannel(3, 3, 0));
             short[] arr = { -1, -1 };
+            short[] given = arr;
             Assert.Equal(0, pac8088W.GetSyncChannel(3, 1, ref arr));
-            Assert.Equal(1, arr[0]);
+            Assert.Same(given, arr);
+            Assert.Equal(new short[] { 1, -1 }, arr);
             Assert.Equal(0, pac8088W.GetSyncChannel(3, 3, ref arr));
             Assert.Equal(0, arr[0]);
             Assert.Equal(0, pac8088W.PWM_Start(3, 4));
