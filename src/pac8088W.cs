@@ -23,9 +23,9 @@ namespace pac8088WNet
         {
             // The native call writes into this buffer and is given no length, so 32 bytes is the
             // only room it has.
-            byte[] LibData = new byte[32];
-            LANNOTRA.pac_i8088W_GetLibDate(LibData);
-            return AscArr2Str(LibData);
+            byte[] libDate = new byte[32];
+            LANNOTRA.pac_i8088W_GetLibDate(libDate);
+            return AscArr2Str(libDate);
         }
 
         /// <summary>
@@ -49,8 +49,7 @@ namespace pac8088WNet
 
             // Decodes the whole buffer as UTF-16, two bytes per character; an odd length leaves
             // the last byte without a full character, and a null buffer throws before decoding.
-            UnicodeEncoding UC = new UnicodeEncoding();
-            return UC.GetString(buffer, 0, buffer.Length);
+            return Encoding.Unicode.GetString(buffer, 0, buffer.Length);
         }
 
         /// <summary>
@@ -156,12 +155,7 @@ namespace pac8088WNet
         /// </summary>
         public static short GetDI(int slot, ref int diVal, int[] diBitArr)
         {
-            // The -1 start value is always overwritten by the next line, so the method returns the
-            // native result unchanged.
-            short ret = -1;                                     // 錯誤碼
-            ret = LANNOTRA.pac_i8088W_GetDI(slot, ref diVal, diBitArr);
-
-            return ret;
+            return LANNOTRA.pac_i8088W_GetDI(slot, ref diVal, diBitArr);
         }
 
         /// <summary>
