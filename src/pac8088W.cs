@@ -11,12 +11,12 @@ namespace pac8088WNet
     {
         public static short LibVersion()
         {
-            return LANNOTRA.pac_i8088W_GetLibVersion();
+            return NativeMethods.pac_i8088W_GetLibVersion();
         }
 
         public static short FirmwareVersion(int slot)
         {
-            return LANNOTRA.pac_i8088W_GetFirmwareVersion(slot);
+            return NativeMethods.pac_i8088W_GetFirmwareVersion(slot);
         }
 
         public static string LibDate()
@@ -24,7 +24,7 @@ namespace pac8088WNet
             // The native call writes into this buffer and is given no length, so 32 bytes is the
             // only room it has.
             byte[] libDate = new byte[32];
-            LANNOTRA.pac_i8088W_GetLibDate(libDate);
+            NativeMethods.pac_i8088W_GetLibDate(libDate);
             return AscArr2Str(libDate);
         }
 
@@ -34,7 +34,7 @@ namespace pac8088WNet
         /// </summary>
         public static short Init(int slot)
         {
-            return LANNOTRA.pac_i8088W_Init(slot);
+            return NativeMethods.pac_i8088W_Init(slot);
         }
 
         static string AscArr2Str(byte[] b)
@@ -57,12 +57,12 @@ namespace pac8088WNet
         /// </summary>
         public static short SetPWMDutyCount(int slot, int ch, uint Hi, uint Lo)
         {
-            return LANNOTRA.pac_i8088W_SetPWMDutyCount(slot, ch, Hi, Lo);
+            return NativeMethods.pac_i8088W_SetPWMDutyCount(slot, ch, Hi, Lo);
         }
 
         public static short SetPWMDuty(int slot, int ch, uint hz, ushort duty)
         {
-            return LANNOTRA.pac_i8088W_SetPWMDuty(slot, ch, hz, duty);
+            return NativeMethods.pac_i8088W_SetPWMDuty(slot, ch, hz, duty);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace pac8088WNet
         /// </summary>
         public static short SetPWMDuty_Deci(int slot, int ch, uint deci_Hz, ushort deci_duty)
         {
-            return LANNOTRA.pac_i8088W_SetPWMDuty_Deci(slot, ch, deci_Hz, deci_duty);
+            return NativeMethods.pac_i8088W_SetPWMDuty_Deci(slot, ch, deci_Hz, deci_duty);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace pac8088WNet
         /// </summary>
         public static short SetPWMDuty_Float(int slot, int ch, float f_hz, float f_duty)
         {
-            return LANNOTRA.pac_i8088W_SetPWMDuty_Float(slot, ch, f_hz, f_duty);
+            return NativeMethods.pac_i8088W_SetPWMDuty_Float(slot, ch, f_hz, f_duty);
         }
 
         /// <summary>
@@ -88,27 +88,27 @@ namespace pac8088WNet
         /// </summary>
         public static short GetRealPWMDuty_Deci(int slot, int ch, ref uint deci_Hz, ref ushort deci_duty)
         {
-            return LANNOTRA.pac_i8088W_GetRealPWMDuty_Deci(slot, ch, ref deci_Hz, ref deci_duty);
+            return NativeMethods.pac_i8088W_GetRealPWMDuty_Deci(slot, ch, ref deci_Hz, ref deci_duty);
         }
 
         public static short SetPWMCountMode(int slot, int ch, byte countMode)
         {
-            return LANNOTRA.pac_i8088W_SetPWMCountMode(slot, ch, countMode);
+            return NativeMethods.pac_i8088W_SetPWMCountMode(slot, ch, countMode);
         }
 
         public static short SetBurstCount(int slot, int ch, ushort burstCount)
         {
-            return LANNOTRA.pac_i8088W_SetBurstCount(slot, ch, burstCount);
+            return NativeMethods.pac_i8088W_SetBurstCount(slot, ch, burstCount);
         }
 
         public static short PWM_Start(int slot, int ch)
         {
-            return LANNOTRA.pac_i8088W_PWM_Start(slot, ch);
+            return NativeMethods.pac_i8088W_PWM_Start(slot, ch);
         }
 
         public static short PWM_Stop(int slot, int ch)
         {
-            return LANNOTRA.pac_i8088W_PWM_Stop(slot, ch);
+            return NativeMethods.pac_i8088W_PWM_Stop(slot, ch);
         }
 
 
@@ -117,7 +117,7 @@ namespace pac8088WNet
         /// </summary>
         public static short SetSyncChannel(int slot, int ch, short enBit)
         {
-            return LANNOTRA.pac_i8088W_SetSyncChannel(slot, ch, enBit);
+            return NativeMethods.pac_i8088W_SetSyncChannel(slot, ch, enBit);
         }
 
         /// <summary>
@@ -126,27 +126,27 @@ namespace pac8088WNet
         /// </summary>
         public static short GetSyncChannel(int slot, int ch, ref short[] sycArr)
         {
-            return LANNOTRA.pac_i8088W_GetSyncChannel(slot, ch, sycArr);
+            return NativeMethods.pac_i8088W_GetSyncChannel(slot, ch, sycArr);
         }
 
         public static short Sync_Start(int slot)
         {
-            return LANNOTRA.pac_i8088W_Sync_Start(slot);
+            return NativeMethods.pac_i8088W_Sync_Start(slot);
         }
 
         public static short Sync_Stop(int slot)
         {
-            return LANNOTRA.pac_i8088W_Sync_Stop(slot);
+            return NativeMethods.pac_i8088W_Sync_Stop(slot);
         }
 
         public static short SetHardwareTrigChannel(int slot, int ch, int triggerState)
         {
-            return LANNOTRA.pac_i8088W_SetHardwareTrigChannel(slot, ch, triggerState);
+            return NativeMethods.pac_i8088W_SetHardwareTrigChannel(slot, ch, triggerState);
         }        
 
         public static short GetHardwareTrigChannel(int slot, int ch, ref int triggerState)
         {
-            return LANNOTRA.pac_i8088W_GetHardwareTrigChannel(slot, ch, ref triggerState);
+            return NativeMethods.pac_i8088W_GetHardwareTrigChannel(slot, ch, ref triggerState);
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace pac8088WNet
         /// </summary>
         public static short GetDI(int slot, ref int diVal, int[] diBitArr)
         {
-            return LANNOTRA.pac_i8088W_GetDI(slot, ref diVal, diBitArr);
+            return NativeMethods.pac_i8088W_GetDI(slot, ref diVal, diBitArr);
         }
 
         /// <summary>
@@ -163,27 +163,27 @@ namespace pac8088WNet
         /// </summary>
         public static short GetPWMActiveState(int slot, ref int pwmOutputState, int[] activeArray)
         {
-            return LANNOTRA.pac_i8088W_GetPWMActiveState(slot, ref pwmOutputState, activeArray);            
+            return NativeMethods.pac_i8088W_GetPWMActiveState(slot, ref pwmOutputState, activeArray);            
         }
 
         public static short SetLowPassFilter(int slot, int val)
         {
-            return LANNOTRA.pac_i8088W_SetLowPassFilter(slot, val);
+            return NativeMethods.pac_i8088W_SetLowPassFilter(slot, val);
         }
 
         public static short GetLowPassFilter(int slot, ref int val)
         {
-            return LANNOTRA.pac_i8088W_GetLowPassFilter(slot, ref val);
+            return NativeMethods.pac_i8088W_GetLowPassFilter(slot, ref val);
         }
 
         public static short SetPowerOnMode(int slot, short mode)
         {
-            return LANNOTRA.pac_i8088W_SetPowerOnMode(slot, mode);
+            return NativeMethods.pac_i8088W_SetPowerOnMode(slot, mode);
         }
 
         public static short GetPowerOnMode(int slot, ref short mode)
         {
-            return LANNOTRA.pac_i8088W_GetPowerOnMode(slot, ref mode);
+            return NativeMethods.pac_i8088W_GetPowerOnMode(slot, ref mode);
         }
 
         /// <summary>
@@ -192,12 +192,12 @@ namespace pac8088WNet
         /// </summary>
         public static short WritePowerOnValue(int slot, UInt32 DOval)
         {
-            return LANNOTRA.pac_i8088W_WritePowerOnValue(slot, DOval);
+            return NativeMethods.pac_i8088W_WritePowerOnValue(slot, DOval);
         }
 
         public static short ReadPowerOnValue(int slot, ref UInt32 DOval)
         {
-            return LANNOTRA.pac_i8088W_ReadPowerOnValue(slot, ref DOval);
+            return NativeMethods.pac_i8088W_ReadPowerOnValue(slot, ref DOval);
         }
 
         /// <summary>
@@ -205,12 +205,12 @@ namespace pac8088WNet
         /// </summary>
         public static short WriteSafeValue(int slot, UInt32 DOval)
         {
-            return LANNOTRA.pac_i8088W_WriteSafeValue(slot, DOval);
+            return NativeMethods.pac_i8088W_WriteSafeValue(slot, DOval);
         }
 
         public static short ReadSafeValue(int slot, ref UInt32 DOval)
         {
-            return LANNOTRA.pac_i8088W_ReadSafeValue(slot, ref DOval);
+            return NativeMethods.pac_i8088W_ReadSafeValue(slot, ref DOval);
         }
         /// <summary>
         /// wdtTimeout is a 16-bit value, so the largest accepted is 65535; is_Overwrite is passed
@@ -218,27 +218,27 @@ namespace pac8088WNet
         /// </summary>
         public static short SetModuleWDTConfig(int slot, short enStatus, UInt16 wdtTimeout, int is_Overwrite)
         {
-            return LANNOTRA.pac_i8088W_SetModuleWDTConfig(slot, enStatus, wdtTimeout, is_Overwrite);
+            return NativeMethods.pac_i8088W_SetModuleWDTConfig(slot, enStatus, wdtTimeout, is_Overwrite);
         }
 
         public static short GetModuleWDTConfig(int slot, ref short enStatus, ref UInt16 wdtTimeout, ref int is_Overwrite)
         {
-            return LANNOTRA.pac_i8088W_GetModuleWDTConfig(slot, ref enStatus, ref wdtTimeout, ref is_Overwrite);
+            return NativeMethods.pac_i8088W_GetModuleWDTConfig(slot, ref enStatus, ref wdtTimeout, ref is_Overwrite);
         }
 
         public static short RefreshModuleWDT(int slot)
         {
-            return LANNOTRA.pac_i8088W_RefreshModuleWDT(slot);
+            return NativeMethods.pac_i8088W_RefreshModuleWDT(slot);
         }
 
         public static short GetModuleWDTStatus(int slot)
         {
-            return LANNOTRA.pac_i8088W_GetModuleWDTStatus(slot);
+            return NativeMethods.pac_i8088W_GetModuleWDTStatus(slot);
         }
 
         public static short ResetModuleWDT(int slot)
         {
-            return LANNOTRA.pac_i8088W_ResetModuleWDT(slot);
+            return NativeMethods.pac_i8088W_ResetModuleWDT(slot);
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace pac8088WNet
         /// one of them and returns its short status with no checking, so error handling is left to
         /// callers.
         /// </summary>
-        private class LANNOTRA
+        private class NativeMethods
         {
             [System.Runtime.InteropServices.DllImport("pac_i8088W.dll")]
             public static extern short pac_i8088W_GetLibVersion();
